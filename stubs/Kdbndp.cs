@@ -1,12 +1,24 @@
 // Stand-in for the KingbaseES ADO.NET provider, namespace Kdbndp, which NuGet does not serve.
 // KingbaseES derives from PostgreSQL and speaks its protocol, so this hands on to Npgsql and a
 // PostgreSQL server. Only the members that MyHRDAL calls, and those DbConnection demands.
+using System;
 using System.Data;
 using System.Data.Common;
+using System.Runtime.CompilerServices;
 using Npgsql;
 
 namespace Kdbndp
 {
+    internal static class KdbndpSettings
+    {
+        /// <summary>
+        /// Kdbndp sends a DateTime as timestamp without time zone, whatever its Kind, as Npgsql did
+        /// before 6.0; this must be set before Npgsql is first used.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseLegacyTimestamps() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+    }
+
     /// <summary>
     /// NpgsqlConnection is sealed, so this wraps it.
     /// </summary>
