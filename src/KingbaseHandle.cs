@@ -71,6 +71,8 @@ namespace MyHRDAL
             // leading whitespace skips this block.
             if (kbCommandText.ToLower().StartsWith(searchText))
             {
+                // EXEC statements that T-SQL separates by line breaks alone get a ";" between them.
+                kbCommandText = Regex.Replace(kbCommandText, @"(?<![;\s])\s*\n\s*(?=exec )", ";", RegexOptions.IgnoreCase);
                 MatchCollection matches0 = Regex.Matches(kbCommandText.Trim().ToLower(), @"exec ");
                 MatchCollection matches = Regex.Matches(kbCommandText, @";");
                 // A trailing ";" is added only when some ";" already exists, so every statement,
@@ -80,9 +82,9 @@ namespace MyHRDAL
                     kbCommandText = kbCommandText + ";";
                 }
                 MatchCollection matches2 = Regex.Matches(kbCommandText, @";");
-                // Several statements are split on ";" and each EXEC is converted on its own; e.g.
+                // Text holding a ";" is split on it and each EXEC is converted on its own; e.g.
                 // "exec p @a;exec q" becomes "call p(@a);call q;".
-                if (matches0.Count > 1 || matches2.Count > 1)
+                if (matches0.Count > 1 || matches2.Count > 0)
                 { 
                     int i = 0;
                     string kbCommandText2 = "";

@@ -87,6 +87,8 @@ namespace MyHRDAL
             int index = -1;
             if (mySqlCommandText.ToLower().StartsWith(searchText))
             {
+                // EXEC statements that T-SQL separates by line breaks alone get a ";" between them.
+                mySqlCommandText = Regex.Replace(mySqlCommandText, @"(?<![;\s])\s*\n\s*(?=exec )", ";", RegexOptions.IgnoreCase);
                 MatchCollection matches0 = Regex.Matches(mySqlCommandText.Trim().ToLower(), @"exec ");
                 MatchCollection matches = Regex.Matches(mySqlCommandText, @";");
                 if (!mySqlCommandText.Trim().EndsWith(";") && matches.Count > 0)
@@ -94,7 +96,7 @@ namespace MyHRDAL
                     mySqlCommandText = mySqlCommandText + ";";
                 }
                 MatchCollection matches2 = Regex.Matches(mySqlCommandText, @";");
-                if (matches0.Count > 1 || matches2.Count > 1)
+                if (matches0.Count > 1 || matches2.Count > 0)
                 {
                     int i = 0;
                     string mySqlCommandText2 = "";

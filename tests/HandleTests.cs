@@ -21,6 +21,8 @@ namespace MyHRDAL.Tests
         [InlineData("exec p_find @a", "call p_find( @a)")]
         [InlineData("exec p_all", "call p_all")]
         [InlineData("exec p1 1;exec p2 2", "call p1( 1);call p2( 2);")]
+        [InlineData("exec p1 1\r\nexec p2 2", "call p1( 1);call p2( 2);")]
+        [InlineData("exec p1 1;", "call p1( 1);")]
         [InlineData("select top 5 Name from emp order by Id", "select Name from emp order by Id limit 5")]
         [InlineData("select Name from emp order by Id offset 10 rows fetch next 5 rows only", "select Name from emp order by Id limit 10,5")]
         [InlineData("set identity_insert emp on;insert into emp(Id) values(1)", ";insert into emp(Id) values(1)")]
@@ -67,6 +69,8 @@ namespace MyHRDAL.Tests
         [InlineData("exec p_find :a", "call p_find( :a)")]
         [InlineData("exec p_all", "call p_all")]
         [InlineData("exec p1 1;exec p2 2", "call p1( 1);call p2( 2);")]
+        [InlineData("exec p1 1\nexec p2 2", "call p1( 1);call p2( 2);")]
+        [InlineData("exec p1 1;", "call p1( 1);")]
         [InlineData("select isnull(Name,''),len(Name),getdate(),newid() from dbo.emp", "select coalesce(Name,''),CHAR_LENGTH(Name),now(),uuid_generate_v4() from emp")]
         public void KingbaseHandleRewritesTSql(string tSql, string kingbaseSql)
         {
