@@ -493,7 +493,7 @@ namespace MyHRDAL
 
         /// <summary>
         /// Errors raised after the task starts are not caught here; they surface when the task is
-        /// awaited.
+        /// awaited. An earlier failure gives a task whose result is null.
         /// </summary>
         public Task<DbDataReader> ExecuteReaderAsync(SqlCommand sqlCommand)
         {
@@ -519,7 +519,7 @@ namespace MyHRDAL
             {
                 _fException = x;
                 LogRecord.LogError(_errorInformation + "ExecuteReader(" + aSqlCommand.CommandText + ")出错" + x.Message);
-                return null;
+                return Task.FromResult<DbDataReader>(null);
             }
         }
 

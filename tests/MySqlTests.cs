@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Threading.Tasks;
 using MyHRDAL;
 using Xunit;
 
@@ -46,6 +47,14 @@ namespace MyHRDAL.Tests
                 "where Born < dateadd(dd,-1,getdate()) order by Id").Tables[0].Rows;
             Assert.Equal(2, rows.Count);
             Assert.Equal(new object[] { "Ann", "none" }, rows[0].ItemArray);
+        }
+
+        [Fact]
+        public async Task ReaderAsyncGivesNullWhenTheConnectionFails()
+        {
+            var dal = new THRDAL(TestConfig.MySql.Replace("Pwd=hrdal", "Pwd=wrong"));
+            Assert.Null(await dal.ExecuteReaderAsync(new THRCommand("select 1")));
+            Assert.NotNull(dal.LastException);
         }
 
         [Fact]
