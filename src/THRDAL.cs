@@ -854,7 +854,7 @@ namespace MyHRDAL
             }
 
             FileStream fileStream = null;
-            fileStream = new FileStream(filePath, FileMode.Open);
+            fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             using (var sr = new StreamReader(fileStream))
             {
                 return sr.ReadToEnd();
