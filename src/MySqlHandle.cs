@@ -141,20 +141,20 @@ namespace MyHRDAL
                 var subStrings0 = mySqlCommandText.Substring(index + searchText.Length).Trim();
                 int index2 = subStrings0.IndexOf(" ");
                 var subStrings1 = subStrings0.Substring(0, index2);
-                // The limit is appended at the very end, so any ORDER BY or trailing clause ends
-                // up before it.
-                mySqlCommandText = mySqlCommandText.Substring(0, index) + subStrings0.Substring(index2)+" limit "+subStrings1;
+                // The limit ends the statement that holds the top, after any ORDER BY and before
+                // the first ";" outside quotes.
+                var subStrings2 = subStrings0.Substring(index2);
+                int index3 = Regex.Match(subStrings2, "^(?:'[^']*'|[^';])*").Length;
+                mySqlCommandText = mySqlCommandText.Substring(0, index) + subStrings2.Insert(index3, " limit " + subStrings1);
             }
             //id 主键自增字段处理
             searchText = "set identity_insert";
             index = mySqlCommandText.ToLower().IndexOf(searchText);
             while (index >= 0)
             {
-                // If no "on" follows, IndexOf gives -1 and the slice keeps text from index 1,
-                // corrupting the command.
-                string endText = "on";
-                int index2 = mySqlCommandText.ToLower().IndexOf(endText, index);
-                mySqlCommandText = mySqlCommandText.Substring(0, index) +mySqlCommandText.Substring(index2 + endText.Length);
+                // The statement ends at the word on or off after the table name.
+                int index2 = index + searchText.Length + Regex.Match(mySqlCommandText.Substring(index + searchText.Length), @"^\s*\S+\s+(on|off)\b", RegexOptions.IgnoreCase).Length;
+                mySqlCommandText = mySqlCommandText.Substring(0, index) +mySqlCommandText.Substring(index2);
                 index = mySqlCommandText.ToLower().IndexOf(searchText);
             }
 
@@ -271,7 +271,10 @@ namespace MyHRDAL
             while (index >= 0)
             {
                 var subStrings = mySqlCommandText.Substring(index).Split(" ", StringSplitOptions.RemoveEmptyEntries).ToList();
-                mySqlCommandText = mySqlCommandText.Substring(0, index) + " limit " + subStrings[1] + "," + subStrings[5];
+                // The text after "rows only" is kept.
+                string endText = "only";
+                int index2 = mySqlCommandText.ToLower().IndexOf(endText, index);
+                mySqlCommandText = mySqlCommandText.Substring(0, index) + " limit " + subStrings[1] + "," + subStrings[5] + mySqlCommandText.Substring(index2 + endText.Length);
                 index = mySqlCommandText.ToLower().IndexOf(searchText);
             }
             // Removes the schema prefix anywhere, including inside literals.
