@@ -75,8 +75,8 @@ namespace MyHRDAL
                 int index2 = dmCommandText.ToLower().IndexOf(endText, index);
                 var subStrings = dmCommandText.Substring(index + searchText.Length, index2 - index - searchText.Length).Split(",", StringSplitOptions.RemoveEmptyEntries);
                 // The closing ")" is kept from the tail, so charindex('a',col) becomes
-                // instr(col,'a').
-                dmCommandText = dmCommandText.Substring(0, index) + "instr(" + subStrings[1] + "," + subStrings[0] + dmCommandText.Substring(index2);
+                // instr(col,'a'); a start position stays the third argument.
+                dmCommandText = dmCommandText.Substring(0, index) + "instr(" + subStrings[1] + "," + subStrings[0] + (subStrings.Length > 2 ? "," + subStrings[2] : "") + dmCommandText.Substring(index2);
                 index = dmCommandText.ToLower().IndexOf(searchText);
             }
 
