@@ -40,6 +40,7 @@ namespace MyHRDAL
         /// </summary>
         public static string _connectString = "";
         public static string _slaveConnectString = "";
+        private static readonly object ConnectStringLock = new object();
 
         public static readonly string ConfigFilePath;
         /// <summary>
@@ -452,9 +453,11 @@ namespace MyHRDAL
         public DbDataReader ExecuteReader(SqlCommand sqlCommand)
         {
             var aSqlCommand = GetDbCommand(sqlCommand);
+            // A connection opened here stays open for the reader, and is closed again on failure.
+            var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
             {
-                if (_connectionPublic.State == ConnectionState.Closed)
+                if (bNeedClose)
                 {
                     _connectionPublic.Open();
                 }
@@ -473,6 +476,10 @@ namespace MyHRDAL
             {
                 _fException = x;
                 LogRecord.LogError(_errorInformation + "ExecuteReader(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                if (bNeedClose)
+                {
+                    _connectionPublic.Close();
+                }
                 return null;
             }
         }
@@ -498,9 +505,11 @@ namespace MyHRDAL
         public Task<DbDataReader> ExecuteReaderAsync(SqlCommand sqlCommand)
         {
             var aSqlCommand = GetDbCommand(sqlCommand);
+            // A connection opened here stays open for the reader, and is closed again on failure.
+            var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
             {
-                if (_connectionPublic.State == ConnectionState.Closed)
+                if (bNeedClose)
                 {
                     _connectionPublic.Open();
                 }
@@ -519,6 +528,10 @@ namespace MyHRDAL
             {
                 _fException = x;
                 LogRecord.LogError(_errorInformation + "ExecuteReader(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                if (bNeedClose)
+                {
+                    _connectionPublic.Close();
+                }
                 return Task.FromResult<DbDataReader>(null);
             }
         }
@@ -551,6 +564,7 @@ namespace MyHRDAL
 
                 SetNoCountOn(aSqlCommand);
                 var result = aSqlCommand.ExecuteScalar();
+                SetOutputParameterValue(sqlCommand, aSqlCommand);
                 return result;
             }
             catch (Exception x)
@@ -604,6 +618,7 @@ namespace MyHRDAL
 
                     SetNoCountOn(aSqlCommand);
                     var result = await aSqlCommand.ExecuteScalarAsync();
+                    SetOutputParameterValue(sqlCommand, aSqlCommand);
                     return result;
                 }
                 catch (Exception x)
@@ -821,20 +836,20 @@ namespace MyHRDAL
                 return _connectString;
             }
 
-            // Locks on the current string instance; a string-valued object is required because
-            // lock needs a reference.
-            lock (_connectString)
+            // The master string is set last, so no caller sees it before the slave string.
+            lock (ConnectStringLock)
             {
                 if (string.IsNullOrEmpty(_connectString))
                 {
-                    _connectString = GetConnectString4("HrNet.cfg");
-                    if (string.IsNullOrEmpty(_connectString))
+                    var connectString = GetConnectString4("HrNet.cfg");
+                    if (string.IsNullOrEmpty(connectString))
                     {
                         // Throws if the master config file is missing. A missing slave file only
                         // leaves the slave string empty.
                         throw new Exception("不存在数据库配置文件");
                     }
                     _slaveConnectString = GetConnectString4("HrNetR.cfg");
+                    _connectString = connectString;
                 }
 
                 if (dbFile == DBFile.Slave && !string.IsNullOrEmpty(_slaveConnectString))
