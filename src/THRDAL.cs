@@ -305,8 +305,7 @@ namespace MyHRDAL
 
         /// <summary>
         /// Copies non-input parameter values back to the caller's SqlCommand. Names are matched
-        /// after dropping their first character, so a prefix such as '@' or '?' on either side is
-        /// ignored.
+        /// without their '@', '?' or ':' prefix, which the DM and Kingbase names no longer have.
         /// </summary>
         private void SetOutputParameterValue(SqlCommand sqlCommand, DbCommand aSqlCommand)
         {
@@ -324,7 +323,7 @@ namespace MyHRDAL
                     foreach (DbParameter tmpDbParameter in aSqlCommand.Parameters)
                     {
                         // 如果原参数集合中的参数和新参数集合中的参数名称相同，则将原参数集合中参数的值赋值给新参数集合中的参数
-                        if (tmpDbParameter.ParameterName.Substring(1) == tmpSqlParameter.ParameterName.Substring(1))
+                        if (tmpDbParameter.ParameterName.TrimStart('@', '?', ':') == tmpSqlParameter.ParameterName.TrimStart('@'))
                         {
                             tmpSqlParameter.Value = tmpDbParameter.Value;
                         }
