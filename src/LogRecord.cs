@@ -36,8 +36,8 @@ namespace MyHRDAL
         }         
         public static ILog CreateLogger(Type type)
         {
-            // CreateRepository throws if a repository for the same assembly already exists, so
-            // each overload can run only once per assembly.
+            // CreateRepository hands back the repository already made for the same assembly, so
+            // both overloads configure one repository.
             var repository = LogManager.CreateRepository(type.GetTypeInfo().Assembly, typeof(Hierarchy));
 
             FileInfo fileInfo = new FileInfo(THRDAL.GetConfigFilePath("log4net.config"));
