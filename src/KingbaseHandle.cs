@@ -20,19 +20,19 @@ namespace MyHRDAL
             }
             // Longest names first so a short name cannot replace the prefix of a longer one.
             parameterList.Sort((a, b) => b.Length - a.Length);
-            string ss = sqlCommand.CommandText;
+            string commandText = sqlCommand.CommandText;
             foreach (string parameter in parameterList)
             {
                 // Unlike the Dm and MySQL versions this Replace is case-sensitive, so a
                 // placeholder written in a different case from its parameter name is left as
                 // @name.
-                ss = ss.Replace(parameter, ":" + parameter.Substring(1));
+                commandText = commandText.Replace(parameter, ":" + parameter.Substring(1));
             }
             
-            kbCommand.CommandText = ss;
+            kbCommand.CommandText = commandText;
             var parameters = sqlCommand.Parameters.Cast<object>().ToArray();
-            var kdParameters = GetKingbaseParameters(parameters);
-            kbCommand.Parameters.AddRange(kdParameters);
+            var kbParameters = GetKingbaseParameters(parameters);
+            kbCommand.Parameters.AddRange(kbParameters);
 
             kbCommand.CommandText = GetCommandText(kbCommand.CommandText);
 
@@ -45,17 +45,17 @@ namespace MyHRDAL
         }
         public static Kdbndp.KdbndpParameter[] GetKingbaseParameters(params object[] parameters)
         {            
-            List<Kdbndp.KdbndpParameter> dmParametersList = new List<Kdbndp.KdbndpParameter>();
+            List<Kdbndp.KdbndpParameter> kbParametersList = new List<Kdbndp.KdbndpParameter>();
             foreach (DbParameter parameter in parameters)
             {
                 // The first character of each name is dropped to match the :name placeholders;
                 // every direction is kept.
-                Kdbndp.KdbndpParameter dmParameter = new Kdbndp.KdbndpParameter(parameter.ParameterName.Substring(1),parameter.Value);
-                dmParameter.Direction= parameter.Direction;
-                dmParameter.DbType = parameter.DbType;
-                dmParametersList.Add(dmParameter);
+                Kdbndp.KdbndpParameter kbParameter = new Kdbndp.KdbndpParameter(parameter.ParameterName.Substring(1),parameter.Value);
+                kbParameter.Direction= parameter.Direction;
+                kbParameter.DbType = parameter.DbType;
+                kbParametersList.Add(kbParameter);
             }
-            return dmParametersList.ToArray();
+            return kbParametersList.ToArray();
         }
 
         /// <summary>

@@ -27,18 +27,18 @@ namespace MyHRDAL
                 {
                     // An "@" is added if missing so Substring(1) below always strips one
                     // character.
-                    string s0 = parameter.ParameterName.StartsWith("@") ? parameter.ParameterName : "@" + parameter.ParameterName;
-                    parameterList.Add(s0);
+                    string parameterName = parameter.ParameterName.StartsWith("@") ? parameter.ParameterName : "@" + parameter.ParameterName;
+                    parameterList.Add(parameterName);
                 }
             }
             // Longest names first so @Id cannot rewrite the prefix of @IdCard.
             parameterList.Sort((a, b) => b.Length - a.Length);            
-            string ss = sqlCommand.CommandText;
+            string commandText = sqlCommand.CommandText;
             foreach (string parameter in parameterList)
             {
-                ss=ss.Replace(parameter, "?" + parameter.Substring(1), StringComparison.InvariantCultureIgnoreCase);
+                commandText = commandText.Replace(parameter, "?" + parameter.Substring(1), StringComparison.InvariantCultureIgnoreCase);
             }
-            mySqlCommand.CommandText = ss;
+            mySqlCommand.CommandText = commandText;
             var parameters = sqlCommand.Parameters.Cast<object>().ToArray();
             var myParameters = GetMySqlParameters(parameters);
             mySqlCommand.Parameters.AddRange(myParameters);           
@@ -55,10 +55,10 @@ namespace MyHRDAL
             {
                 if (parameter.Direction == ParameterDirection.Input)
                 {
-                    string s0 = parameter.ParameterName.StartsWith("@") ? parameter.ParameterName.Substring(1) : parameter.ParameterName;
+                    string parameterName = parameter.ParameterName.StartsWith("@") ? parameter.ParameterName.Substring(1) : parameter.ParameterName;
                     // Input names get "?" in place of "@" to match the rewritten text; other
                     // directions keep the original name.
-                    MySqlParameter mySqlParameter = new MySqlParameter("?" + s0, parameter.Value);
+                    MySqlParameter mySqlParameter = new MySqlParameter("?" + parameterName, parameter.Value);
                     mySqlParameter.Direction = parameter.Direction;
                     mySqlParameter.DbType = parameter.DbType;
                     mySqlParametersList.Add(mySqlParameter);
@@ -138,14 +138,14 @@ namespace MyHRDAL
             index = mySqlCommandText.ToLower().IndexOf(searchText);
             if (index >= 0)
             {
-                var subStrings0 = mySqlCommandText.Substring(index + searchText.Length).Trim();
-                int index2 = subStrings0.IndexOf(" ");
-                var subStrings1 = subStrings0.Substring(0, index2);
+                var afterTop = mySqlCommandText.Substring(index + searchText.Length).Trim();
+                int index2 = afterTop.IndexOf(" ");
+                var rowCount = afterTop.Substring(0, index2);
                 // The limit ends the statement that holds the top, after any ORDER BY and before
                 // the first ";" outside quotes.
-                var subStrings2 = subStrings0.Substring(index2);
-                int index3 = Regex.Match(subStrings2, "^(?:'[^']*'|[^';])*").Length;
-                mySqlCommandText = mySqlCommandText.Substring(0, index) + subStrings2.Insert(index3, " limit " + subStrings1);
+                var afterCount = afterTop.Substring(index2);
+                int statementEnd = Regex.Match(afterCount, "^(?:'[^']*'|[^';])*").Length;
+                mySqlCommandText = mySqlCommandText.Substring(0, index) + afterCount.Insert(statementEnd, " limit " + rowCount);
             }
             //id 主键自增字段处理
             searchText = "set identity_insert";
@@ -301,7 +301,7 @@ namespace MyHRDAL
             index = mySqlCommandText.ToLower().IndexOf(searchText);
             while (index >= 0)
             {
-                mySqlCommandText = FuncConversion(mySqlCommandText, index, "DD");
+                mySqlCommandText = ConvertDateAdd(mySqlCommandText, index, "DD");
                 index = mySqlCommandText.ToLower().IndexOf(searchText);
             }
             //== =
@@ -309,7 +309,7 @@ namespace MyHRDAL
             index = mySqlCommandText.ToLower().IndexOf(searchText);
             while (index >= 0)
             {
-                mySqlCommandText = FuncConversion(mySqlCommandText, index, "MM");
+                mySqlCommandText = ConvertDateAdd(mySqlCommandText, index, "MM");
                 index = mySqlCommandText.ToLower().IndexOf(searchText);
             }
             //====
@@ -317,7 +317,7 @@ namespace MyHRDAL
             index = mySqlCommandText.ToLower().IndexOf(searchText);
             while (index >= 0)
             {
-                mySqlCommandText = FuncConversion(mySqlCommandText, index, "YY");
+                mySqlCommandText = ConvertDateAdd(mySqlCommandText, index, "YY");
                 index = mySqlCommandText.ToLower().IndexOf(searchText);
             }
             return mySqlCommandText;
@@ -326,28 +326,28 @@ namespace MyHRDAL
         /// Finds the balanced parenthesised argument list after "dateadd" and rebuilds it as
         /// DATE_ADD(date,INTERVAL n unit).
         /// </summary>
-        private static string FuncConversion(string mySqlCommandText, int index, string datepart)
+        private static string ConvertDateAdd(string mySqlCommandText, int index, string datepart)
         {
             // Balancing groups match nested parentheses, so a date argument such as now() stays
             // whole.
-            var str = @"\((?>\((?<DEPTH>)|\)(?<-DEPTH>)|.?)*(?(DEPTH)(?!))\)";
-            MatchCollection matchCollection = Regex.Matches(mySqlCommandText.Substring(index), str);
+            var pattern = @"\((?>\((?<DEPTH>)|\)(?<-DEPTH>)|.?)*(?(DEPTH)(?!))\)";
+            MatchCollection matchCollection = Regex.Matches(mySqlCommandText.Substring(index), pattern);
             int len = matchCollection[0].Value.Length;
-            var y = matchCollection[0].Value.Substring(1, len - 2).Split(",", StringSplitOptions.RemoveEmptyEntries);
-            string y0 = "";
+            var arguments = matchCollection[0].Value.Substring(1, len - 2).Split(",", StringSplitOptions.RemoveEmptyEntries);
+            string dateArgument = "";
             // A third argument with commas inside was split apart and is joined again from index 2
             // onward.
-            if (y.Length > 3)
+            if (arguments.Length > 3)
             {
-                for (int i = 2; i < y.Length; i++)
+                for (int i = 2; i < arguments.Length; i++)
                 {
-                    y0 += y[i] + ",";
+                    dateArgument += arguments[i] + ",";
                 }
-                y0 = y0.TrimEnd(',');
+                dateArgument = dateArgument.TrimEnd(',');
             }
             else
             {
-                y0 = y[2];
+                dateArgument = arguments[2];
             }
             switch (datepart)
             {
@@ -363,7 +363,7 @@ namespace MyHRDAL
             }
             // The tail starts after "dateadd" plus the matched "(...)", so no closing parenthesis
             // is left over.
-            return mySqlCommandText.Substring(0, index) + "DATE_ADD(" + y0 + ",INTERVAL " + y[1] + " " + datepart + ")" + mySqlCommandText.Substring(index + ("dateadd").Length + len);
+            return mySqlCommandText.Substring(0, index) + "DATE_ADD(" + dateArgument + ",INTERVAL " + arguments[1] + " " + datepart + ")" + mySqlCommandText.Substring(index + "dateadd".Length + len);
         }      
     }
 }
