@@ -134,22 +134,22 @@ namespace MyHRDAL
         /// The cast requires the command to come from GetDbCommand under the same DBType; otherwise
         /// it throws InvalidCastException.
         /// </summary>
-        private DbDataAdapter CreateDbDataAdapter(DbCommand aSqlCommand)
+        private DbDataAdapter CreateDbDataAdapter(DbCommand dbCommand)
         {
             DbDataAdapter dbDataAdapter;
             switch (DBType)
             {
                 case DBType.MySQL:
-                    dbDataAdapter = new MySqlDataAdapter((MySqlCommand) aSqlCommand);
+                    dbDataAdapter = new MySqlDataAdapter((MySqlCommand) dbCommand);
                     break;
                 case DBType.Dm:
-                    dbDataAdapter = new DmDataAdapter((DmCommand) aSqlCommand);
+                    dbDataAdapter = new DmDataAdapter((DmCommand) dbCommand);
                     break;
                 case DBType.Kingbase:
-                    dbDataAdapter = new KdbndpDataAdapter((KdbndpCommand) aSqlCommand);
+                    dbDataAdapter = new KdbndpDataAdapter((KdbndpCommand) dbCommand);
                     break;
                 default:
-                    dbDataAdapter = new SqlDataAdapter((SqlCommand) aSqlCommand);
+                    dbDataAdapter = new SqlDataAdapter((SqlCommand) dbCommand);
                     break;
             }
 
@@ -307,7 +307,7 @@ namespace MyHRDAL
         /// Copies non-input parameter values back to the caller's SqlCommand. Names are matched
         /// without their '@', '?' or ':' prefix, which the DM and Kingbase names no longer have.
         /// </summary>
-        private void SetOutputParameterValue(SqlCommand sqlCommand, DbCommand aSqlCommand)
+        private void SetOutputParameterValue(SqlCommand sqlCommand, DbCommand dbCommand)
         {
             if (DBType == DBType.MSSQL)
             {
@@ -320,7 +320,7 @@ namespace MyHRDAL
                 if (tmpSqlParameter.Direction != ParameterDirection.Input)
                 {
                     // 循环原参数集合参数
-                    foreach (DbParameter tmpDbParameter in aSqlCommand.Parameters)
+                    foreach (DbParameter tmpDbParameter in dbCommand.Parameters)
                     {
                         // 如果原参数集合中的参数和新参数集合中的参数名称相同，则将原参数集合中参数的值赋值给新参数集合中的参数
                         if (tmpDbParameter.ParameterName.TrimStart('@', '?', ':') == tmpSqlParameter.ParameterName.TrimStart('@'))
@@ -338,7 +338,7 @@ namespace MyHRDAL
         //
         public bool ExecuteNonQuery(SqlCommand sqlCommand)
         {
-            var aSqlCommand = GetDbCommand(sqlCommand);
+            var dbCommand = GetDbCommand(sqlCommand);
             // The connection is closed afterwards only if this call opened it; a connection opened
             // by Open or BeginTransaction stays open.
             var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
@@ -349,19 +349,19 @@ namespace MyHRDAL
                     _connectionPublic.Open();
                 }
 
-                aSqlCommand.Connection = _connectionPublic;
-                aSqlCommand.CommandTimeout = CommandTimeout;
+                dbCommand.Connection = _connectionPublic;
+                dbCommand.CommandTimeout = CommandTimeout;
                 if (_tstPublic != null)
                 {
-                    aSqlCommand.Transaction = _tstPublic;
+                    dbCommand.Transaction = _tstPublic;
                 }
 
                 // The connection must already be open and the transaction attached before the text
                 // is altered or run.
-                SetNoCountOn(aSqlCommand);
-                aSqlCommand.ExecuteNonQuery();
+                SetNoCountOn(dbCommand);
+                dbCommand.ExecuteNonQuery();
 
-                SetOutputParameterValue(sqlCommand, aSqlCommand);
+                SetOutputParameterValue(sqlCommand, dbCommand);
                 return true;
             }
             catch (Exception x)
@@ -370,7 +370,7 @@ namespace MyHRDAL
                 // friendly busy message; the original text still goes to the log.
                 _fException = x.Message.Contains("try restarting transaction") ? new Exception("当前网络繁忙，请稍后重试") : x;
 
-                LogRecord.LogError(_errorInformation + "ExecuteNonQuery(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                LogRecord.LogError(_errorInformation + "ExecuteNonQuery(" + dbCommand.CommandText + ")出错" + x.Message);
                 return false;
             }
             finally
@@ -401,7 +401,7 @@ namespace MyHRDAL
             // other calls on the same instance.
             return Task.Run(async () =>
             {
-                var aSqlCommand = GetDbCommand(sqlCommand);
+                var dbCommand = GetDbCommand(sqlCommand);
                 var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
                 try
                 {
@@ -410,24 +410,24 @@ namespace MyHRDAL
                         _connectionPublic.Open();
                     }
 
-                    aSqlCommand.Connection = _connectionPublic;
-                    aSqlCommand.CommandTimeout = CommandTimeout;
+                    dbCommand.Connection = _connectionPublic;
+                    dbCommand.CommandTimeout = CommandTimeout;
                     if (_tstPublic != null)
                     {
-                        aSqlCommand.Transaction = _tstPublic;
+                        dbCommand.Transaction = _tstPublic;
                     }
 
-                    SetNoCountOn(aSqlCommand);
-                    await aSqlCommand.ExecuteNonQueryAsync();
+                    SetNoCountOn(dbCommand);
+                    await dbCommand.ExecuteNonQueryAsync();
 
-                    SetOutputParameterValue(sqlCommand, aSqlCommand);
+                    SetOutputParameterValue(sqlCommand, dbCommand);
 
                     return true;
                 }
                 catch (Exception x)
                 {
                     _fException = x;
-                    LogRecord.LogError(_errorInformation + "ExecuteNonQuery(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                    LogRecord.LogError(_errorInformation + "ExecuteNonQuery(" + dbCommand.CommandText + ")出错" + x.Message);
                     return false;
                 }
                 finally
@@ -451,7 +451,7 @@ namespace MyHRDAL
         //
         public DbDataReader ExecuteReader(SqlCommand sqlCommand)
         {
-            var aSqlCommand = GetDbCommand(sqlCommand);
+            var dbCommand = GetDbCommand(sqlCommand);
             // A connection opened here stays open for the reader, and is closed again on failure.
             var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
@@ -461,20 +461,20 @@ namespace MyHRDAL
                     _connectionPublic.Open();
                 }
 
-                aSqlCommand.Connection = _connectionPublic;
-                aSqlCommand.CommandTimeout = CommandTimeout;
+                dbCommand.Connection = _connectionPublic;
+                dbCommand.CommandTimeout = CommandTimeout;
                 if (_tstPublic != null)
                 {
-                    aSqlCommand.Transaction = _tstPublic;
+                    dbCommand.Transaction = _tstPublic;
                 }
 
-                SetNoCountOn(aSqlCommand);
-                return aSqlCommand.ExecuteReader();
+                SetNoCountOn(dbCommand);
+                return dbCommand.ExecuteReader();
             }
             catch (Exception x)
             {
                 _fException = x;
-                LogRecord.LogError(_errorInformation + "ExecuteReader(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                LogRecord.LogError(_errorInformation + "ExecuteReader(" + dbCommand.CommandText + ")出错" + x.Message);
                 if (bNeedClose)
                 {
                     _connectionPublic.Close();
@@ -503,7 +503,7 @@ namespace MyHRDAL
         /// </summary>
         public Task<DbDataReader> ExecuteReaderAsync(SqlCommand sqlCommand)
         {
-            var aSqlCommand = GetDbCommand(sqlCommand);
+            var dbCommand = GetDbCommand(sqlCommand);
             // A connection opened here stays open for the reader, and is closed again on failure.
             var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
@@ -513,20 +513,20 @@ namespace MyHRDAL
                     _connectionPublic.Open();
                 }
 
-                aSqlCommand.Connection = _connectionPublic;
-                aSqlCommand.CommandTimeout = CommandTimeout;
+                dbCommand.Connection = _connectionPublic;
+                dbCommand.CommandTimeout = CommandTimeout;
                 if (_tstPublic != null)
                 {
-                    aSqlCommand.Transaction = _tstPublic;
+                    dbCommand.Transaction = _tstPublic;
                 }
 
-                SetNoCountOn(aSqlCommand);
-                return aSqlCommand.ExecuteReaderAsync();
+                SetNoCountOn(dbCommand);
+                return dbCommand.ExecuteReaderAsync();
             }
             catch (Exception x)
             {
                 _fException = x;
-                LogRecord.LogError(_errorInformation + "ExecuteReader(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                LogRecord.LogError(_errorInformation + "ExecuteReader(" + dbCommand.CommandText + ")出错" + x.Message);
                 if (bNeedClose)
                 {
                     _connectionPublic.Close();
@@ -545,7 +545,7 @@ namespace MyHRDAL
         //
         public object ExecuteScalar(SqlCommand sqlCommand)
         {
-            var aSqlCommand = GetDbCommand(sqlCommand);
+            var dbCommand = GetDbCommand(sqlCommand);
             var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
             {
@@ -554,22 +554,22 @@ namespace MyHRDAL
                     _connectionPublic.Open();
                 }
 
-                aSqlCommand.Connection = _connectionPublic;
-                aSqlCommand.CommandTimeout = CommandTimeout;
+                dbCommand.Connection = _connectionPublic;
+                dbCommand.CommandTimeout = CommandTimeout;
                 if (_tstPublic != null)
                 {
-                    aSqlCommand.Transaction = _tstPublic;
+                    dbCommand.Transaction = _tstPublic;
                 }
 
-                SetNoCountOn(aSqlCommand);
-                var result = aSqlCommand.ExecuteScalar();
-                SetOutputParameterValue(sqlCommand, aSqlCommand);
+                SetNoCountOn(dbCommand);
+                var result = dbCommand.ExecuteScalar();
+                SetOutputParameterValue(sqlCommand, dbCommand);
                 return result;
             }
             catch (Exception x)
             {
                 _fException = x;
-                LogRecord.LogError(_errorInformation + "ExecuteScalar(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                LogRecord.LogError(_errorInformation + "ExecuteScalar(" + dbCommand.CommandText + ")出错" + x.Message);
                 return null;
             }
             finally
@@ -599,7 +599,7 @@ namespace MyHRDAL
         {
             return Task.Run(async () =>
             {
-                var aSqlCommand = GetDbCommand(sqlCommand);
+                var dbCommand = GetDbCommand(sqlCommand);
                 var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
                 try
                 {
@@ -608,22 +608,22 @@ namespace MyHRDAL
                         _connectionPublic.Open();
                     }
 
-                    aSqlCommand.Connection = _connectionPublic;
-                    aSqlCommand.CommandTimeout = CommandTimeout;
+                    dbCommand.Connection = _connectionPublic;
+                    dbCommand.CommandTimeout = CommandTimeout;
                     if (_tstPublic != null)
                     {
-                        aSqlCommand.Transaction = _tstPublic;
+                        dbCommand.Transaction = _tstPublic;
                     }
 
-                    SetNoCountOn(aSqlCommand);
-                    var result = await aSqlCommand.ExecuteScalarAsync();
-                    SetOutputParameterValue(sqlCommand, aSqlCommand);
+                    SetNoCountOn(dbCommand);
+                    var result = await dbCommand.ExecuteScalarAsync();
+                    SetOutputParameterValue(sqlCommand, dbCommand);
                     return result;
                 }
                 catch (Exception x)
                 {
                     _fException = x;
-                    LogRecord.LogError(_errorInformation + "ExecuteScalar(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                    LogRecord.LogError(_errorInformation + "ExecuteScalar(" + dbCommand.CommandText + ")出错" + x.Message);
                     return null;
                 }
                 finally
@@ -646,7 +646,7 @@ namespace MyHRDAL
         //
         public DataSet ExecuteWithQuery(SqlCommand sqlCommand)
         {
-            var aSqlCommand = GetDbCommand(sqlCommand);
+            var dbCommand = GetDbCommand(sqlCommand);
             var bNeedClose = (_connectionPublic.State == ConnectionState.Closed);
             try
             {
@@ -655,26 +655,26 @@ namespace MyHRDAL
                     _connectionPublic.Open();
                 }
 
-                aSqlCommand.Connection = _connectionPublic;
-                aSqlCommand.CommandTimeout = CommandTimeout;
+                dbCommand.Connection = _connectionPublic;
+                dbCommand.CommandTimeout = CommandTimeout;
                 if (_tstPublic != null)
                 {
-                    aSqlCommand.Transaction = _tstPublic;
+                    dbCommand.Transaction = _tstPublic;
                 }
 
-                SetNoCountOn(aSqlCommand);
+                SetNoCountOn(dbCommand);
                 var aDataSet = new DataSet();
-                var aSqlDataAdapter = CreateDbDataAdapter(aSqlCommand);
+                var dbDataAdapter = CreateDbDataAdapter(dbCommand);
                 // Fill needs the adapter type that matches the command's provider, which
                 // CreateDbDataAdapter ensures.
-                aSqlDataAdapter.Fill(aDataSet);
+                dbDataAdapter.Fill(aDataSet);
                 return aDataSet;
             }
             catch (Exception x)
             {
                 _fException = x.Message.Contains("try restarting transaction") ? new Exception("当前网络繁忙，请稍后重试") : x;
 
-                LogRecord.LogError(_errorInformation + "ExecuteWithQuery(" + aSqlCommand.CommandText + ")出错" + x.Message);
+                LogRecord.LogError(_errorInformation + "ExecuteWithQuery(" + dbCommand.CommandText + ")出错" + x.Message);
                 return null;
             }
             finally
