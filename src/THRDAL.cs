@@ -84,7 +84,7 @@ namespace MyHRDAL
             _connectionPublic = CreateDbConnection(connectString);
         }
 
-        public THRDAL(DBFile dbFile) : this(GetConnectString3(dbFile))
+        public THRDAL(DBFile dbFile) : this(LoadConnectString(dbFile))
         {
         }
 
@@ -811,19 +811,19 @@ namespace MyHRDAL
 
         public static string GetConnectString2()
         {
-            return GetConnectString3(DBFile.Master);
+            return LoadConnectString(DBFile.Master);
         }
 
         public static string GetConnectString2(DBFile dbFile)
         {
-            return GetConnectString3(dbFile);
+            return LoadConnectString(dbFile);
         }
 
         /// <summary>
         /// A double-checked lazy load. Slave is used only when HrNetR.cfg produced a non-empty
         /// string; otherwise the master string is returned.
         /// </summary>
-        private static string GetConnectString3(DBFile dbFile)
+        private static string LoadConnectString(DBFile dbFile)
         {
             if (!string.IsNullOrEmpty(_connectString))
             {
@@ -840,14 +840,14 @@ namespace MyHRDAL
             {
                 if (string.IsNullOrEmpty(_connectString))
                 {
-                    var connectString = GetConnectString4("HrNet.cfg");
+                    var connectString = ReadConnectString("HrNet.cfg");
                     if (string.IsNullOrEmpty(connectString))
                     {
                         // Throws if the master config file is missing. A missing slave file only
                         // leaves the slave string empty.
                         throw new Exception("不存在数据库配置文件");
                     }
-                    _slaveConnectString = GetConnectString4("HrNetR.cfg");
+                    _slaveConnectString = ReadConnectString("HrNetR.cfg");
                     _connectString = connectString;
                 }
 
@@ -882,7 +882,7 @@ namespace MyHRDAL
         /// DBType is not set here. The slice offsets equal the prefix lengths: "MYSQL||" is 7,
         /// "DM||" is 4, and "KINGBASE||" is 10.
         /// </summary>
-        private static string GetConnectString4(string hrNetFileName)
+        private static string ReadConnectString(string hrNetFileName)
         {
             string strInfo;
 
