@@ -702,11 +702,7 @@ namespace MyHRDAL
 
         public Task<DataSet> ExecuteWithQueryAsync(SqlCommand sqlCommand)
         {
-            return Task.Run(() =>
-            {
-                var result = ExecuteWithQuery(sqlCommand);
-                return result;
-            });
+            return Task.Run(() => ExecuteWithQuery(sqlCommand));
         }
 
         public Task<DataSet> ExecuteWithQueryAsync(THRCommand aTHRCommand)
@@ -867,8 +863,7 @@ namespace MyHRDAL
                 filePath = ConfigFilePath + filePath;
             }
 
-            FileStream fileStream = null;
-            fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+            var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             using (var sr = new StreamReader(fileStream))
             {
                 return sr.ReadToEnd();
@@ -905,7 +900,7 @@ namespace MyHRDAL
             if (strInfo.StartsWith("MYSQL||"))
             {
                 DBType = DBType.MySQL;
-                // Extra MySqlConnector options are appended, so the decoded text must end with
+                // Extra MySql.Data connection options are appended, so the decoded text must end with
                 // ';'.
                 ret = MyBASE64.Decode64(strInfo[7..]) + "allowuservariables=True;OldGuids=true;";
             }
